@@ -1,0 +1,151 @@
+using System.Data.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json;
+using Resto.Front.Api.Data.Device;
+using Resto.Front.Api.Data.Payments;
+using Resto.Front.Api.Data.Taxes;
+using Resto.Front.Api.KeniaFiscalService.Dto;
+using Resto.Front.Api.KeniaFiscalService.Extension;
+using Resto.Front.Api.KeniaFiscalService.Properties;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Resto.Front.Api.KeniaFiscalService.Helpers
+{
+
+    internal static class PluginHelpers
+    {
+        /// <summary>
+        /// Name form: one character, '+', up to three digits, then an optional separator and up to
+        /// two decimals, e.g. "B+2".
+        /// </summary>
+        private static readonly string _pattern = "^(.)\\+(\\d{1,3}[\\.\\,]?\\d{0,2}?)$";
+
+        private static readonly JsonSerializerSettings _serializerSettings = new JsonSerializerSettings()
+        {
+            ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+        };
+
+        /// <summary>
+        /// chunkSize must be positive. The last chunk may be shorter. A null string throws only
+        /// once enumeration starts.
+        /// </summary>
+        public static IEnumerable<string> SplitX(this string str, int chunkSize)
+        {
+            for (int i = 0; i < str.Length; i += chunkSize)
+                yield return str.Substring(i, Math.Min(chunkSize, str.Length - i));
+        }
+        internal static decimal NewResultSum(decimal resultSum, (string code, decimal level, decimal coefficient) taxData)
+        {
+            // Removes the coefficient's share: sum 118, level 16, coefficient 2 gives 118 / 118 *
+            // 116 = 116.00.
+            return Math.Round(resultSum / (100 + taxData.level + taxData.coefficient) * (100 + taxData.level), 2);
+        }
+        
+
+        public static (string code, decimal level, decimal coefficient) GetVatDatum(ITaxCategory taxCategory)
+        {
+            decimal coefficient = 0;
+            decimal level = taxCategory.VatPercent;
+            string code = Properties.Settings.Default.DefaultVat;
+
+            Match m = Regex.Match(taxCategory.Name, _pattern, RegexOptions.Compiled);
+            if (m.Groups.Count <1)
+            {
+                 throw new Exception($"No matches to convert ");
+            }
+
+            // On a non-matching name the groups are empty, so the code becomes empty and the
+            // coefficient stays 0.
+            code = m.Groups[1].Value;
+            // A decimal part such as "2.5" fails int parsing, leaving the coefficient at 0.
+            if (int.TryParse(m.Groups[2].Value, out var coef))
+            {
+                coefficient = coef;
+            }
+                 
+           
+
+            // The level excludes the coefficient: VatPercent 18 and name "B+2" give ("B", 16, 2).
+            return (code, level - coefficient, coefficient);
+        }
+
+
+        /// <summary>
+        /// Null input or unreadable JSON returns null; errors are logged, not thrown.
+        /// </summary>
+        public static T FromJsonBinary<T>(this Binary data) where T : class
+        {
+
+            T retval = null;
+            try
+            {
+                if (data != null)
+                {
+                    retval = Encoding.UTF8.GetString(data.ToArray()).FromJson<T>();
+                }
+
+            }
+            catch (Exception e)
+            {
+                PluginContext.Log.Error("FromJsonBinary :: " + e.Message, e);
+            }
+            return retval;
+        }
+
+        public static byte[] ToJsonBinary(this object obj)
+        {
+            return Encoding.UTF8.GetBytes(obj.ToJson());
+        }
+
+        /// <summary>
+        /// Reference loops are skipped; on failure an empty string is returned and the error is
+        /// logged.
+        /// </summary>
+        internal static string ToJson(this object obj)
+        {
+            string retVal = string.Empty;
+
+
+            try
+            {
+                retVal = JsonConvert.SerializeObject(obj, _serializerSettings);
+
+            }
+            catch (Exception e)
+            {
+                PluginContext.Log.Error("ToJson :: " + e.Message, e);
+            }
+
+            return retVal;
+        }
+
+        /// <summary>
+        /// Uses default serializer settings; returns null on failure.
+        /// </summary>
+        internal static T FromJson<T>(this string str) where T : class
+        {
+            T retval = null;
+            try
+            {
+                retval = JsonConvert.DeserializeObject<T>(str);
+            }
+            catch (Exception e)
+            {
+                PluginContext.Log.Error("FromJson :: " + e.Message, e);
+            }
+            return retval;
+        }
+      
+        /// <summary>
+        /// Debug log info should correspond to Settings - Debug value.
+        /// </summary>
+        public static void Debug(this ILog log, string text, bool debug)
+        {
+            if (debug)
+                log.Info("(DEBUG) " + text);
+        }
+    }
+}
