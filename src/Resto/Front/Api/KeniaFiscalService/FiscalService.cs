@@ -5,7 +5,7 @@ using Resto.Front.Api;
 using System.Reactive.Disposables;
 using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.Attributes;
-using Resto.Front.Api.KeniaFiscalService.Extension;
+using Resto.Front.Api.KeniaFiscalService.Extensions;
 using Resto.Front.Api.KeniaFiscalService.Properties;
 using Resto.Front.Api.KeniaFiscalService.Sql;
 using Resto.Front.Api.KeniaFiscalService.Interfaces;

@@ -4,7 +4,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Resto.Front.Api.KeniaFiscalService.Dto;
-using Resto.Front.Api.KeniaFiscalService.Extension;
+using Resto.Front.Api.KeniaFiscalService.Extensions;
 using Resto.Front.Api.KeniaFiscalService.Interfaces;
 using Resto.Front.Api.KeniaFiscalService.Service.Project.Infrastructure;
 

@@ -6,7 +6,7 @@ using Resto.Front.Api.Data.Device;
 using Resto.Front.Api.Data.Payments;
 using Resto.Front.Api.Data.Taxes;
 using Resto.Front.Api.KeniaFiscalService.Dto;
-using Resto.Front.Api.KeniaFiscalService.Extension;
+using Resto.Front.Api.KeniaFiscalService.Extensions;
 using Resto.Front.Api.KeniaFiscalService.Properties;
 using System;
 using System.Collections.Generic;
@@ -15,7 +15,7 @@ using System.Linq;
 namespace Resto.Front.Api.KeniaFiscalService.Helpers
 {
 
-    internal static class PluginHelpers
+    internal static partial class PluginHelpers
     {
         /// <summary>
         /// Name form: one character, '+', up to three digits, then an optional separator and up to
@@ -45,7 +45,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Helpers
         }
         
 
-        public static (string code, decimal level, decimal coefficient) GetVatDatum(ITaxCategory taxCategory)
+        public static (string code, decimal level, decimal coefficient) GetVatDatum(this ITaxCategory taxCategory)
         {
             decimal coefficient = 0;
             decimal level = taxCategory.VatPercent;

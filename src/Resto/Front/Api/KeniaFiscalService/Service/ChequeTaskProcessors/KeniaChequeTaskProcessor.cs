@@ -7,7 +7,7 @@ using Resto.Front.Api.Data.Taxes;
 using Resto.Front.Api.Data.View;
 using Resto.Front.Api.Devices;
 using Resto.Front.Api.KeniaFiscalService.Dto;
-using Resto.Front.Api.KeniaFiscalService.Extension;
+using Resto.Front.Api.KeniaFiscalService.Extensions;
 using Resto.Front.Api.KeniaFiscalService.Helpers;
 using Resto.Front.Api.KeniaFiscalService.Interfaces;
 using Resto.Front.Api.KeniaFiscalService.Models;

@@ -5,7 +5,7 @@ using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Extensions;
 using Resto.Front.Api.KeniaFiscalService.Enums;
-using Resto.Front.Api.KeniaFiscalService.Extension;
+using Resto.Front.Api.KeniaFiscalService.Extensions;
 using Resto.Front.Api.KeniaFiscalService.Helpers;
 using Resto.Front.Api.KeniaFiscalService.Interfaces;
 using Resto.Front.Api.KeniaFiscalService.Models;
@@ -52,7 +52,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.Project
 
             // Cancel at this point removes any stored data from the order, while No leaves it
             // unchanged.
-            if (resultButton == MenuButtonType.Cancel)
+            if (resultButton == MenuButtonType.CancelBeUser)
             {
                 CancelExternalData(order, os, externalData);
                 _log.FinishMethod();
@@ -104,7 +104,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.Project
                                                             externalData.CustomerPin + "\n CustomName is: " +
                                                             externalData.CustomerName).GetButtonType();
 
-                if (result == MenuButtonType.Cancel)
+                if (result == MenuButtonType.CancelBeUser)
                 {
                     CancelExternalData(order, os, externalData);
                     _log.FinishMethod("cancelled, resultButton is", result);

@@ -4,7 +4,7 @@ using System.Linq;
 using Resto.Front.Api.Data.Device.Tasks;
 using Resto.Front.Api.Data.Taxes;
 using Resto.Front.Api.KeniaFiscalService.Dto;
-using Resto.Front.Api.KeniaFiscalService.Extension;
+using Resto.Front.Api.KeniaFiscalService.Extensions;
 using Resto.Front.Api.KeniaFiscalService.Helpers;
 using Resto.Front.Api.KeniaFiscalService.Interfaces;
 using Resto.Front.Api.KeniaFiscalService.Models;

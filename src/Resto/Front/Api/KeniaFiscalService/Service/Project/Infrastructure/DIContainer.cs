@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Extensions.DependencyInjection;
 using Resto.Front.Api.Devices;
-using Resto.Front.Api.KeniaFiscalService.Extension;
+using Resto.Front.Api.KeniaFiscalService.Extensions;
 using Resto.Front.Api.KeniaFiscalService.Interfaces;
 using Resto.Front.Api.KeniaFiscalService.Service.ChequeTaskProcessors;
 using Resto.Front.Api.KeniaFiscalService.Service.Storages;

@@ -1,5 +1,5 @@
 using System.Linq;
-using Resto.Front.Api.KeniaFiscalService.Extension;
+using Resto.Front.Api.KeniaFiscalService.Extensions;
 using Resto.Front.Api.KeniaFiscalService.Interfaces;
 
 namespace Resto.Front.Api.KeniaFiscalService.Service.Project.Validators

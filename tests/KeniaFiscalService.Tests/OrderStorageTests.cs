@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using Resto.Front.Api.Data.Device.Tasks;
+using Resto.Front.Api.KeniaFiscalService.Dto;
+using Resto.Front.Api.KeniaFiscalService.Sql;
+using Xunit;
+
+namespace KeniaFiscalService.Tests
+{
+    public class OrderStorageTests
+    {
+        [Fact]
+        public void A_sale_and_a_refund_of_one_order_are_stored_apart_and_the_sale_gets_its_response()
+        {
+            Front.Create("B");
+            KeniaPluginOrderContext context = null;
+            KeniaPluginOrderContext.CreateDB(null, true, ref context);
+            var sale = new ChequeTask { Id = Guid.NewGuid(), OrderId = Guid.NewGuid(), OrderNumber = 7, OperationTime = DateTime.Now, PrepaymentIds = new List<Guid>() };
+
+            context.CreateOrder(sale);
+            Assert.Equal(7, context.GetSaleOrderById(sale.OrderId).ChequeTask.OrderNumber);
+            Assert.Null(context.GetSaleOrderById(sale.OrderId).Response);
+            Assert.Null(context.GetRefundOrderById(sale.OrderId));
+
+            context.UpdateOrderResponseData(sale, new TrnsSalesSaveWrResData { RcptNo = 3, RcptSign = "SIGN" });
+            Assert.Equal("SIGN", context.GetSaleOrderById(sale.OrderId).Response.RcptSign);
+
+            var refund = new ChequeTask { Id = Guid.NewGuid(), OrderId = sale.OrderId, OrderNumber = 7, IsRefund = true, OperationTime = DateTime.Now };
+            context.CreateOrder(refund);
+            var storedRefund = context.GetRefundOrderById(sale.OrderId);
+            Assert.True(storedRefund.ChequeTask.IsRefund);
+            Assert.Null(storedRefund.Response);
+            Assert.Equal(3, context.GetSaleOrderById(sale.OrderId).Response.RcptNo);
+        }
+    }
+}
