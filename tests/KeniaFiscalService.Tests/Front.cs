@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Newtonsoft.Json.Linq;
 using Resto.Front.Api;
 using Xunit;
 
@@ -12,6 +13,11 @@ namespace KeniaFiscalService.Tests
     {
         /// <summary>One folder for the whole run: the plug-in keeps its database context for the process.</summary>
         internal static readonly string DataDirectory = Path.Combine(Path.GetTempPath(), "kenya-fiscal-" + Guid.NewGuid().ToString("N"));
+
+        internal static string CounterFile => Path.Combine(DataDirectory, "counter.json");
+
+        /// <summary>The next invoice number, as the plug-in saved it.</summary>
+        internal static ulong SavedCounter => JObject.Parse(File.ReadAllText(CounterFile))["Counter"].Value<ulong>();
 
         internal static StandInFront Create(params string[] taxCategoryNames)
         {
