@@ -41,5 +41,19 @@ namespace KeniaFiscalService.Tests
                 Assert.True(front.IsShutDown);
             }
         }
+
+        [Fact]
+        public void Stop_removes_the_cheque_processor_and_both_buttons_from_the_front()
+        {
+            var front = Front.Create("B");
+            var plugin = new FiscalService();
+            Assert.Single(front.ChequeTaskProcessors);
+
+            plugin.Dispose();
+
+            Assert.Empty(front.ChequeTaskProcessors);
+            Assert.Empty(front.PluginsMenuButtons);
+            Assert.Empty(front.OrderEditScreenButtons);
+        }
     }
 }
