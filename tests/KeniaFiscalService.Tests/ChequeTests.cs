@@ -78,6 +78,7 @@ namespace KeniaFiscalService.Tests
             Assert.Equal(new[] { 16m, 0m, 8m }, items.Select(i => (decimal)i["taxAmt"]));
             Assert.Equal((3, 150m, 24m, 16m, 50m, 0m), ((int)sent["totItemCnt"], (decimal)sent["taxblAmtB"], (decimal)sent["taxAmtB"], (decimal)sent["taxRtB"], (decimal)sent["taxblAmtA"], (decimal)sent["taxAmtA"]));
             Assert.Equal((200m, 24m, 224m), ((decimal)sent["totTaxblAmt"], (decimal)sent["totTaxAmt"], (decimal)sent["totAmt"]));
+            Assert.Equal(("20261214123000", "20261214"), ((string)sent["cfmDt"], (string)sent["salesDt"]));
 
             var reply = Database.GetSaleOrderById(_order.Id).Response;
             Assert.Equal(16, reply.RcptSign.Length);
@@ -86,6 +87,46 @@ namespace KeniaFiscalService.Tests
             Assert.Contains($"KRACUTX1C0374/1", markup);
             Assert.Equal("P000000000X00" + reply.RcptSign, result.AfterCheque.Single().Markup.Descendants("qrcode").Single().Value);
             Assert.Equal(2ul, Front.SavedCounter);
+        }
+
+        [Theory]
+        [InlineData(227, 0, 0, "01")]
+        [InlineData(0, 227, 0, "05")]
+        [InlineData(0, 0, 227, "02")]
+        [InlineData(100, 127, 0, null)]
+        public void The_payment_type_is_sent_only_for_a_payment_of_one_kind(int cash, int card, int credit, string expected)
+        {
+            var cheque = SaleCheque();
+            cheque.CashPayment = cash;
+            cheque.CardPayments = new List<Resto.Front.Api.Data.Payments.CardPayment> { new Resto.Front.Api.Data.Payments.CardPayment { Sum = card } };
+            cheque.CreditSum = credit;
+
+            Print(cheque);
+
+            Assert.Equal(expected, (string)_device.SalesReceived.Single()["pmtTyCd"]);
+        }
+
+        [Fact]
+        public void After_a_restart_the_invoice_number_goes_on_from_the_saved_counter_and_one_the_device_holds_gets_its_stored_receipt()
+        {
+            Print(SaleCheque());
+            _plugin.Dispose();
+            Guid PrintOtherOrderAfterRestart()
+            {
+                var cheque = SaleCheque();
+                cheque.OrderId = Guid.NewGuid();
+                _front.Orders[cheque.OrderId] = new Order { Id = cheque.OrderId };
+                using (new FiscalService())
+                    Print(cheque);
+                return cheque.OrderId;
+            }
+
+            PrintOtherOrderAfterRestart();
+            System.IO.File.WriteAllText(Front.CounterFile, "{\"Counter\": 1}");
+            var repeated = PrintOtherOrderAfterRestart();
+
+            Assert.Equal(new[] { 1, 2, 1 }, _device.SalesReceived.Select(r => (int)r["invcNo"]));
+            Assert.Equal(Database.GetSaleOrderById(_order.Id).Response.RcptSign, Database.GetSaleOrderById(repeated).Response.RcptSign);
         }
 
         [Fact]

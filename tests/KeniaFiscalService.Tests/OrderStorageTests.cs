@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Resto.Front.Api.Data.Device.Tasks;
 using Resto.Front.Api.KeniaFiscalService.Dto;
 using Resto.Front.Api.KeniaFiscalService.Sql;
@@ -31,6 +32,31 @@ namespace KeniaFiscalService.Tests
             Assert.True(storedRefund.ChequeTask.IsRefund);
             Assert.Null(storedRefund.Response);
             Assert.Equal(3, context.GetSaleOrderById(sale.OrderId).Response.RcptNo);
+        }
+
+        [Fact]
+        public void An_oversized_database_is_archived_at_start_only_when_all_cafe_sessions_are_closed()
+        {
+            var front = Front.Create("B");
+            KeniaPluginOrderContext context = null;
+            // The context is kept for the process: open the run's main database first.
+            KeniaPluginOrderContext.CreateDB(null, false, ref context);
+            var id = Guid.NewGuid();
+            var file = Path.Combine(Front.DataDirectory, id.ToString(), "kenya_001.sdf");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            using (var stream = File.Create(file))
+                stream.SetLength(104927601);
+
+            front.AllCafeSessionsClosed = false;
+            KeniaPluginOrderContext.CreateDB(id, false, ref context);
+            Assert.Contains("warning: Kenya Fiscal Service: DB backup failed. Shift is open. Close all shifts and send all unsending data!", front.Messages);
+            Assert.True(File.Exists(file));
+
+            front.AllCafeSessionsClosed = true;
+            KeniaPluginOrderContext.CreateDB(id, false, ref context);
+            Assert.Contains("notification: Kenya Fiscal Service: DB backup completed .", front.Messages);
+            Assert.False(File.Exists(file));
+            Assert.Single(Directory.GetFiles(Path.GetDirectoryName(file), "kenya_001.sdf.*.zip"));
         }
     }
 }
