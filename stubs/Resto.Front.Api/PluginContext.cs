@@ -45,9 +45,11 @@ namespace Resto.Front.Api
 
     public interface IOperationService
     {
-        void AddNotificationMessage(string message, string title, TimeSpan? timeout = null);
-        void AddWarningMessage(string message, string title, TimeSpan? timeout = null);
-        void AddErrorMessage(string message, string title, TimeSpan? timeout = null);
+        void AddNotificationMessage(string message, string title, TimeSpan timeout);
+        void AddWarningMessage(string message, string title, TimeSpan timeout);
+        /// <summary>The two-argument form, as the plug-in calls it: the title comes first.</summary>
+        void AddWarningMessage(string title, string message);
+        void AddErrorMessage(string message, string title, TimeSpan timeout);
         IReadOnlyList<ITaxCategory> GetTaxCategories();
         IProduct TryGetProductById(Guid productId);
         IOrder GetOrderById(Guid orderId);

@@ -41,9 +41,10 @@ namespace Resto.Front.Api
         public void Error(string message) => LogLines.Add("ERROR " + message);
         public void Error(string message, Exception exception) => LogLines.Add("ERROR " + message + " " + exception);
 
-        public void AddNotificationMessage(string message, string title, TimeSpan? timeout = null) => Messages.Add($"notification: {title}: {message}");
-        public void AddWarningMessage(string message, string title, TimeSpan? timeout = null) => Messages.Add($"warning: {title}: {message}");
-        public void AddErrorMessage(string message, string title, TimeSpan? timeout = null) => Messages.Add($"error: {title}: {message}");
+        public void AddNotificationMessage(string message, string title, TimeSpan timeout) => Messages.Add($"notification: {title}: {message}");
+        public void AddWarningMessage(string message, string title, TimeSpan timeout) => AddWarningMessage(title, message);
+        public void AddWarningMessage(string title, string message) => Messages.Add($"warning: {title}: {message}");
+        public void AddErrorMessage(string message, string title, TimeSpan timeout) => Messages.Add($"error: {title}: {message}");
 
         public IReadOnlyList<ITaxCategory> GetTaxCategories() => TaxCategories;
         public IProduct TryGetProductById(Guid productId) => Products.TryGetValue(productId, out var product) ? product : null;

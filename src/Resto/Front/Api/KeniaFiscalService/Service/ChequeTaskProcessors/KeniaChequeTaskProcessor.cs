@@ -109,8 +109,8 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.ChequeTaskProcessors
                 if ((saleOrder?.ChequeTask?.PrepaymentIds?.Count ?? -1) == 0)
                 {
                     _log.DebugWarn($"Order #{chequeTask.OrderNumber} was sent early. Just printing...");
-                    _pluginContextWrapper.Operation.AddWarningMessage(
-                        $"Order #{chequeTask.OrderNumber} was sent early. Just printing...", "Kenya Fiscal Service");
+                    _pluginContextWrapper.Operation.AddWarningMessage("Kenya Fiscal Service",
+                        $"Order #{chequeTask.OrderNumber} was sent early. Just printing...");
                     _log.FinishMethod("cached");
                     return saleOrder.Response;
                 }
