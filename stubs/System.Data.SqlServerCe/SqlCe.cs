@@ -14,7 +14,6 @@ namespace System.Data.SqlServerCe
         public static readonly SqlCeProviderFactory Instance = new SqlCeProviderFactory();
 
         public override DbConnection CreateConnection() => new SqlCeConnection();
-        public override DbCommand CreateCommand() => new SqlCeCommand();
     }
 
     /// <summary>Creates the database file that a SQL CE connection string names.</summary>
@@ -40,15 +39,6 @@ namespace System.Data.SqlServerCe
     public sealed class SqlCeConnection : DbConnection
     {
         private string _connectionString;
-
-        public SqlCeConnection()
-        {
-        }
-
-        public SqlCeConnection(string connectionString)
-        {
-            ConnectionString = connectionString;
-        }
 
         internal SqliteConnection Inner { get; private set; } = new SqliteConnection();
 
