@@ -143,6 +143,7 @@ namespace KeniaFiscalService.Tests
             var signature = Database.GetSaleOrderById(_order.Id).Response.RcptSign;
             Assert.Contains(signature.Substring(0, 4) + "-", first);
             Assert.Contains(signature.Substring(0, 4) + "-", again);
+            Assert.Equal(2ul, Front.SavedCounter);
         }
 
         [Fact]

@@ -332,12 +332,15 @@ namespace Resto.Front.Api.KeniaFiscalService
                     },
                 };
 
-                // The counter advances only after a response is in hand and the receipt markup is
-                // built. Any failure above leaves it unchanged, so the next attempt reuses the
-                // same InvcNo.
-                BillCounterKenya.INSTANCE.Counter++;
-                // Persisted right away so the next invoice number survives a restart.
-                BillCounterKenya.INSTANCE.Save();
+                // The counter advances only after a sale was sent, its response is in hand and the
+                // receipt markup is built. A reprint from the stored response, or any failure above,
+                // leaves it unchanged, so the next attempt reuses the same InvcNo.
+                if (order?.Response == null)
+                {
+                    BillCounterKenya.INSTANCE.Counter++;
+                    // Persisted right away so the next invoice number survives a restart.
+                    BillCounterKenya.INSTANCE.Save();
+                }
             }
             catch (Exception exception)
             {

@@ -55,16 +55,20 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.ChequeTaskProcessors
                     _factoryBuildRequest.GetExternalData(chequeTask.OrderId);
                 _log.DebugInfo("externalData is", externalData);
                 var request = _factoryBuildRequest.BuildRequest(chequeTask, orderType, externalData);
-                var response = GetOrSendFiscalData(chequeTask, request);
+                var response = GetOrSendFiscalData(chequeTask, request, out var sent);
                 // The fiscal section is printed after the cheque body.
                 retVal.AfterCheque = new List<Document>(1)
                 {
                     BuildReceipt(response,externalData, request.InvcNo)
                 };
                 // Reached only when fetching the reply and building the receipt did not throw; a
-                // cached reprint also advances the counter. Saved at once so the count persists.
-                _billCounter.Counter++;
-                _billCounter.Save();
+                // cached reprint sends nothing and leaves the counter. Saved at once so the count
+                // persists.
+                if (sent)
+                {
+                    _billCounter.Counter++;
+                    _billCounter.Save();
+                }
             }
             catch (Exception exception)
             {
@@ -94,9 +98,10 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.ChequeTaskProcessors
         /// <summary>
         /// Gets the fiscal data. If it's new doc - send it to the service
         /// </summary>
-        private TrnsSalesSaveWrResData GetOrSendFiscalData(ChequeTask chequeTask, TrnsSalesSaveWrReq request)
+        private TrnsSalesSaveWrResData GetOrSendFiscalData(ChequeTask chequeTask, TrnsSalesSaveWrReq request, out bool sent)
         {
             _log.StartMethod();
+            sent = false;
             // Refunds and cancellations are looked up in a separate store from sales.
             var saleOrder = chequeTask.IsRefund || chequeTask.IsCancellation
                 ? _storage.GetRefundOrderById(chequeTask.OrderId)
@@ -134,6 +139,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.ChequeTaskProcessors
             // The reply is stored only on success, so a failed send leaves nothing cached and the
             // next attempt resends.
             _storage.UpdateOrderResponseData(chequeTask, result.Data);
+            sent = true;
             _log.FinishMethod();
             return result.Data;
         }
