@@ -147,6 +147,28 @@ namespace KeniaFiscalService.Tests
         }
 
         [Fact]
+        public void An_item_of_the_default_vat_category_goes_in_its_band_and_a_decimal_surcharge_is_taken_off_the_rate()
+        {
+            var productB25 = Guid.NewGuid();
+            _front.Products[productB25] = new Product { TaxCategory = new TaxCategory { Name = "B+2.5", VatPercent = 18.5m } };
+            var cheque = SaleCheque();
+            cheque.Sales = new List<ChequeSale>
+            {
+                new ChequeSale { ProductId = Guid.NewGuid(), Code = "SODA", Name = "Soda", Amount = 1, Price = 116m, Sum = 116m },
+                new ChequeSale { ProductId = productB25, Code = "JUICE", Name = "Juice", Amount = 1, Price = 118.5m, Sum = 118.5m },
+            };
+
+            Print(cheque);
+
+            var sent = _device.SalesReceived.Single();
+            var items = sent["itemList"].ToList();
+            Assert.Equal(new[] { "B", "B" }, items.Select(i => (string)i["taxTyCd"]));
+            Assert.Equal((16m, 200m, 32m), ((decimal)sent["taxRtB"], (decimal)sent["taxblAmtB"], (decimal)sent["taxAmtB"]));
+            Assert.Equal(new[] { 116m, 116m }, items.Select(i => (decimal)i["totAmt"]));
+            Assert.Equal(new[] { 16m, 16m }, items.Select(i => (decimal)i["taxAmt"]));
+        }
+
+        [Fact]
         public void A_refund_is_sent_as_a_refund_receipt_and_stored_apart_from_the_sale()
         {
             Print(SaleCheque());

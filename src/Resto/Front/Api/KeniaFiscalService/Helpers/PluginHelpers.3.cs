@@ -2,6 +2,7 @@ using Resto.Front.Api.Data.Taxes;
 using System;
 using System.Collections.Generic;
 using System.Data.Linq;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -37,10 +38,11 @@ namespace Resto.Front.Api.KeniaFiscalService.Helpers
             if (regex.Groups.Count < 1)
                 throw new Exception("No matches to convert ");
 
-            // регулярка
-            VatType = regex.Groups[1].Value;
+            // регулярка; a name that does not match keeps the configured default VAT type
+            if (regex.Success)
+                VatType = regex.Groups[1].Value;
 
-            if (int.TryParse(regex.Groups[2].Value, out var result))
+            if (decimal.TryParse(regex.Groups[2].Value.Replace(',', '.'), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var result))
             {
                 SurchargeTaxRate = result;
             }

@@ -10,6 +10,7 @@ using Resto.Front.Api.KeniaFiscalService.Extensions;
 using Resto.Front.Api.KeniaFiscalService.Properties;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Resto.Front.Api.KeniaFiscalService.Helpers
@@ -57,11 +58,12 @@ namespace Resto.Front.Api.KeniaFiscalService.Helpers
                  throw new Exception($"No matches to convert ");
             }
 
-            // On a non-matching name the groups are empty, so the code becomes empty and the
-            // coefficient stays 0.
-            code = m.Groups[1].Value;
-            // A decimal part such as "2.5" fails int parsing, leaving the coefficient at 0.
-            if (int.TryParse(m.Groups[2].Value, out var coef))
+            // A non-matching name, such as the default category "B", keeps the configured default
+            // code, and the coefficient stays 0.
+            if (m.Success)
+                code = m.Groups[1].Value;
+            // A decimal part may use either separator, so "2.5" and "2,5" both give 2.5.
+            if (decimal.TryParse(m.Groups[2].Value.Replace(',', '.'), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var coef))
             {
                 coefficient = coef;
             }
