@@ -25,6 +25,7 @@ namespace KeniaFiscalService.Tests
 
             context.UpdateOrderResponseData(sale, new TrnsSalesSaveWrResData { RcptNo = 3, RcptSign = "SIGN" });
             Assert.Equal("SIGN", context.GetSaleOrderById(sale.OrderId).Response.RcptSign);
+            Assert.Null(context.GetSaleOrderById(sale.OrderId).Document);
 
             var refund = new ChequeTask { Id = Guid.NewGuid(), OrderId = sale.OrderId, OrderNumber = 7, IsRefund = true, OperationTime = DateTime.Now };
             context.CreateOrder(refund);

@@ -94,12 +94,12 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
                         // throws, this line is skipped and the old file stays.
                         File.Delete(fname);
                         PluginContext.Log.Info("CreateDB :: old db has been archived to " + destinationArchiveFileName);
+                        PluginContext.Operations.AddNotificationMessage("DB backup completed .", PluginHelpers.PluginName, TimeSpan.FromSeconds(30));
                     }
                     catch (Exception ex)
                     {
                         PluginContext.Log.Error("CreateDB :: Error on create archive.", ex);
                     }
-                    PluginContext.Operations.AddNotificationMessage("DB backup completed .", PluginHelpers.PluginName, TimeSpan.FromSeconds(30));
                 }
                 else
                 {
@@ -200,7 +200,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
                         Id = data?.Id ?? 0,
                         ChequeTask = data?.ChequeTask?.FromJsonBinary<ChequeTask>(),
                         Response = data?.Response?.FromJsonBinary<TrnsSalesSaveWrResData>(),
-                        Document = data?.Response?.FromJsonBinary<Data.Print.Document>()
+                        Document = data?.Document?.FromJsonBinary<Data.Print.Document>()
                     };
             });
         }
@@ -218,7 +218,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
                         Id = data?.Id ?? 0,
                         ChequeTask = data?.ChequeTask?.FromJsonBinary<ChequeTask>(),
                         Response = data?.Response?.FromJsonBinary<TrnsSalesSaveWrResData>(),
-                        Document = data?.Response?.FromJsonBinary<Data.Print.Document>()
+                        Document = data?.Document?.FromJsonBinary<Data.Print.Document>()
                     };
             });
         }

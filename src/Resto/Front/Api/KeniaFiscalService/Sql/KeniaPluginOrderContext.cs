@@ -89,9 +89,10 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
                   // file stays in place.
                   File.Delete(fname);
                   PluginContext.Log.Info("CreateDB :: old db has been archived to " + arch_path);
+                  PluginContext.Operations.AddNotificationMessage("DB backup completed .", "Kenya Fiscal Service", TimeSpan.FromSeconds(30));
               }
               catch(Exception e) { PluginContext.Log.Error("CreateDB :: Error on create archive.", e); }
-              PluginContext.Operations.AddNotificationMessage("DB backup completed .", "Kenya Fiscal Service", TimeSpan.FromSeconds(30)); }
+          }
           else{ PluginContext.Operations.AddWarningMessage("DB backup failed. Shift is open. Close all shifts and send all unsending data!", "Kenya Fiscal Service", TimeSpan.FromMinutes(3)); }
       }
 
@@ -172,7 +173,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
           Id = order?.Id ?? 0,
           ChequeTask = order?.ChequeTask == null ? null : order?.ChequeTask.FromJsonBinary<ChequeTask>(),
           Response = order?.Response == null ? null : order?.Response.FromJsonBinary<TrnsSalesSaveWrResData>(),
-          Document = order?.Response == null ? null : order?.Response.FromJsonBinary<Document>()
+          Document = order?.Document == null ? null : order?.Document.FromJsonBinary<Document>()
         };
       });
     }
@@ -188,7 +189,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
           Id = order?.Id ?? 0,
           ChequeTask = order?.ChequeTask == null ? null : order?.ChequeTask.FromJsonBinary<ChequeTask>(),
           Response = order?.Response == null ? null : order?.Response.FromJsonBinary<TrnsSalesSaveWrResData>(),
-          Document = order?.Response == null ? null : order?.Response.FromJsonBinary<Document>()
+          Document = order?.Document == null ? null : order?.Document.FromJsonBinary<Document>()
         };
       });
     }
