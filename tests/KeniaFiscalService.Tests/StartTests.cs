@@ -31,7 +31,7 @@ namespace KeniaFiscalService.Tests
         }
 
         [Fact]
-        public void Start_with_two_default_vat_categories_fails_and_shuts_the_plugin_down()
+        public void Start_with_two_default_vat_categories_or_an_unreadable_bill_counter_fails_and_shuts_the_plugin_down()
         {
             var front = Front.Create("B", "B");
 
@@ -40,6 +40,15 @@ namespace KeniaFiscalService.Tests
                 Assert.Contains("error: Kenya Fiscal Service: Plugin Kenya Fiscal Service failed to start", front.Messages);
                 Assert.True(front.IsShutDown);
             }
+
+            front = Front.Create("B");
+            File.WriteAllText(Front.CounterFile, "{\"Counter\": 5");
+            using (new FiscalService())
+                File.Delete(Front.CounterFile);
+
+            Assert.Contains("error: Kenya Fiscal Service: Plugin Kenya Fiscal Service failed to start", front.Messages);
+            Assert.True(front.IsShutDown);
+            Assert.Empty(front.ChequeTaskProcessors);
         }
 
         [Fact]

@@ -22,7 +22,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Helpers
                         {
                             _instance = JsonConvert.DeserializeObject<BillCounterKenya>(File.ReadAllText(configPath));
                         }
-                        catch { }
+                        catch { _instance = null; throw; }
                 }
 
                 return _instance;

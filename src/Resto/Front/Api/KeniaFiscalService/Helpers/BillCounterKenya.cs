@@ -12,8 +12,8 @@ namespace Resto.Front.Api.KeniaFiscalService.Helpers
             Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), "counter.json");
         
         /// <summary>
-        /// Loaded lazily on first access. A missing or unreadable counter.json leaves a fresh
-        /// instance whose Counter starts at 1.
+        /// Loaded lazily on first access. A missing counter.json leaves a fresh instance whose
+        /// Counter starts at 1; an unreadable one throws at each access.
         /// </summary>
         public static BillCounterKenya INSTANCE
         {
@@ -32,7 +32,8 @@ namespace Resto.Front.Api.KeniaFiscalService.Helpers
                     }
                     catch
                     {
-                        // ignored
+                        _instance = null;
+                        throw;
                     }
                 }
 

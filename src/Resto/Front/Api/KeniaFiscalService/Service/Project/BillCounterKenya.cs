@@ -1,3 +1,4 @@
+using System;
 using Resto.Front.Api.KeniaFiscalService.Interfaces;
 using Newtonsoft.Json;
 using System.IO;
@@ -15,19 +16,19 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.Project
         public BillCounterKenya(IPluginContextWrapper pluginContext)
         {
             _configPath = Path.Combine(pluginContext.Integration.GetDataStorageDirectoryPath(), "counter.json");
-            // Starts at 1 when the file is missing, unreadable or deserializes to null. Read
-            // errors are swallowed.
+            // Starts at 1 when the file is missing. A file that cannot be read or holds no counter
+            // throws, so the numbers already issued are never started over.
             Counter     = 1;
             if (!File.Exists(_configPath))
                 return;
             try
             {
                 var counterKenya = JsonConvert.DeserializeObject<CounterKenya>(File.ReadAllText(_configPath));
-                if (counterKenya != null)
-                    Counter = counterKenya.Counter;
+                Counter = counterKenya?.Counter ?? throw new InvalidDataException("The file holds no counter.");
             }
-            catch
+            catch (Exception e)
             {
+                throw new InvalidDataException($"The bill counter {_configPath} cannot be read: {e.Message}", e);
             }
         }
 
