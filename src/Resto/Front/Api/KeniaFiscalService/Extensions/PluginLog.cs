@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Linq;
 
 namespace Resto.Front.Api.KeniaFiscalService.Extensions
 {
@@ -84,13 +87,23 @@ namespace Resto.Front.Api.KeniaFiscalService.Extensions
         public static void DebugError(this ILog log, string errorText = "", object data = null, [CallerMemberName] string functionName = "",
             [CallerLineNumber] long lineNumber = 0, [CallerFilePath] string filename = "")
         {
-            LogMessage(BaseMessage(functionName, lineNumber, filename), errorText + ": ERROR: " + errorText + ":" + Serialize(data), log.Error);
+            LogMessage(BaseMessage(functionName, lineNumber, filename), "ERROR: " + errorText + ":" + Serialize(data), log.Error);
         }
 
         private static string Serialize(object data, bool ignorePassword = false)
         {
             if (data == null)
                 return string.Empty;
+
+            if (ignorePassword)
+            {
+                // Every property whose name holds "password" is logged as "***".
+                var token = JToken.FromObject(data, JsonSerializer.Create(ForSending));
+                foreach (var property in (token as JContainer)?.Descendants().OfType<JProperty>()
+                             .Where(x => x.Name.IndexOf("password", StringComparison.OrdinalIgnoreCase) >= 0).ToList() ?? new List<JProperty>())
+                    property.Value = "***";
+                data = token;
+            }
 
             // The leading newline puts the JSON on its own line below the header.
             return "\n" + JsonConvert.SerializeObject(data, ForSending);
