@@ -96,7 +96,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("67890")]
+        [global::System.Configuration.DefaultSettingValueAttribute("TestVSCU")]
         public string ModifierName {
             get {
                 return ((string)(this["ModifierName"]));
@@ -105,7 +105,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("TestVSCU")]
+        [global::System.Configuration.DefaultSettingValueAttribute("67890")]
         public string ModifierId {
             get {
                 return ((string)(this["ModifierId"]));
