@@ -63,7 +63,7 @@ namespace Resto.Front.Api.KeniaFiscalService
 
                 _log.DebugInfo("paymentTypeCode is", paymentTypeCode);
 
-                // Failure to read or parse the order's external data is ignored. The sale is then
+                // Failure to read or parse the order's external data is logged. The sale is then
                 // reported and printed without customer name or PIN.
                 KenyaFiscalServiceExternalData _externalData = null;
                 try
@@ -74,7 +74,7 @@ namespace Resto.Front.Api.KeniaFiscalService
                     _log.DebugInfo("KenyaFiscalServiceExternalData exist.", Settings.Default.DebugMode);
                     _log.DebugInfo("_externalData is", _externalData);
                 }
-                catch { }
+                catch (Exception ex) { _log.DebugError(ex); }
 
                 var request = new TrnsSalesSaveWrReq
                 {

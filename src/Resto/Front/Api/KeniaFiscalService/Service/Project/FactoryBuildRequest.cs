@@ -49,15 +49,16 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.Project
         /// <inheritdoc />
         public KenyaFiscalServiceExternalData GetExternalData(Guid orderId)
         {
-            // Any exception while reading or parsing the order data is swallowed and treated as no
+            // Any exception while reading or parsing the order data is logged and treated as no
             // customer data. The request then carries no customer name or PIN.
             try
             {
                 var externalData = _pluginContextWrapper.Operation.GetOrderById(orderId).TryGetOrderExternalDataByKey(GlobalConst.ExtOrdKey);
                 return externalData is null ? null : externalData.FromJson<KenyaFiscalServiceExternalData>();
             }
-            catch
+            catch (Exception ex)
             {
+                _log.DebugError(ex);
                 return null;
             }
         }
