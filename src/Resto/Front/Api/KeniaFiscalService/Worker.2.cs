@@ -37,6 +37,7 @@ namespace Resto.Front.Api.KeniaFiscalService
 
         public void Dispose()
         {
+            _httpClient?.Dispose();
         }
 
         /// <summary>
