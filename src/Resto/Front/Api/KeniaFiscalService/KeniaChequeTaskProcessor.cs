@@ -155,7 +155,7 @@ namespace Resto.Front.Api.KeniaFiscalService
                         (string Tax, decimal VatPercent, decimal TouristPercent) = PluginHelpers.GetVatDatum(taxCategory);
                         _log.DebugInfo($"Tax : {Tax} / CommonTax : {VatPercent} / TouristTax : {TouristPercent}");
 
-                        var sum = PluginHelpers.NewResultSum(chequeSale.Sum.GetValueOrDefault(decimal.Zero), (Tax, VatPercent, TouristPercent));
+                        var sum = PluginHelpers.SumWithoutSurcharge(chequeSale.Sum.GetValueOrDefault(decimal.Zero), (Tax, VatPercent, TouristPercent));
                         _log.DebugInfo($"{chequeSale} sum : {chequeSale.Sum} / newSum : {sum}");
 
                         // Net amount backed out of the gross line sum at the VAT rate and rounded
@@ -163,8 +163,8 @@ namespace Resto.Front.Api.KeniaFiscalService
                         // TaxAmt = 16.00.
                         var sum_ = decimal.Round(sum / ((decimal.One + (VatPercent / 100))), 2);
 
-                        decimal price = PluginHelpers.NewResultSum((chequeSale.Price).GetValueOrDefault(decimal.Zero), (Tax, VatPercent, TouristPercent));
-                        decimal discountSum = PluginHelpers.NewResultSum((chequeSale.DiscountSum).GetValueOrDefault(decimal.Zero), (Tax, VatPercent, TouristPercent));
+                        decimal price = PluginHelpers.SumWithoutSurcharge((chequeSale.Price).GetValueOrDefault(decimal.Zero), (Tax, VatPercent, TouristPercent));
+                        decimal discountSum = PluginHelpers.SumWithoutSurcharge((chequeSale.DiscountSum).GetValueOrDefault(decimal.Zero), (Tax, VatPercent, TouristPercent));
 
                         TrnsSalesSaveWrReqItemList itemList = new TrnsSalesSaveWrReqItemList
                         {
@@ -291,10 +291,10 @@ namespace Resto.Front.Api.KeniaFiscalService
 
                 // Internal data and signature are printed in chunks joined by hyphens. A null
                 // value prints an empty string.
-                var center1 = new XElement("center", "Internal Data:", new XElement("np"), String.Join("-", responseData?.IntrlData?.SplitX(4) ?? Array.Empty<string>()));
+                var center1 = new XElement("center", "Internal Data:", new XElement("np"), String.Join("-", responseData?.IntrlData?.SplitIntoChunks(4) ?? Array.Empty<string>()));
                 cheque.Add(center1);
 
-                var center2 = new XElement("center", "Receipt signature:", new XElement("np"), String.Join("-", responseData?.RcptSign?.SplitX(4) ?? Array.Empty<string>()));
+                var center2 = new XElement("center", "Receipt signature:", new XElement("np"), String.Join("-", responseData?.RcptSign?.SplitIntoChunks(4) ?? Array.Empty<string>()));
                 cheque.Add(center2);
 
                 // QR payload is the configured URL prefix followed directly by TIN, branch id and

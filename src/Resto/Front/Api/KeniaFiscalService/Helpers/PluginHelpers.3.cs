@@ -18,12 +18,12 @@ namespace Resto.Front.Api.KeniaFiscalService.Helpers
         public static string PluginName = "Kenya Fiscal Serivce";
         public static string VersionDB = "001";
         public static string ExtOrdKey = "KenyaFiscalServiceData";
-        public static IEnumerable<string> SplitX(this string str, int chunkSize)
+        public static IEnumerable<string> SplitIntoChunks(this string str, int chunkSize)
         {
             for (int i = 0; i < str.Length; i += chunkSize)
                 yield return str.Substring(i, Math.Min(chunkSize, str.Length - i));
         }
-        internal static decimal NewResultSum(decimal resultSum, (string VatType, decimal TaxRate, decimal SurchargeTaxRate) taxData) => decimal.Round((resultSum / (100 + taxData.TaxRate + taxData.SurchargeTaxRate)) * (100 + taxData.TaxRate), 2);
+        internal static decimal SumWithoutSurcharge(decimal resultSum, (string VatType, decimal TaxRate, decimal SurchargeTaxRate) taxData) => decimal.Round((resultSum / (100 + taxData.TaxRate + taxData.SurchargeTaxRate)) * (100 + taxData.TaxRate), 2);
 
         private static string pattern = @"^(.)\+(\d{1,3}[\.\,]?\d{0,2}?)$";
 

@@ -33,45 +33,45 @@ namespace Resto.Front.Api.KeniaFiscalService.Helpers
         /// chunkSize must be positive. The last chunk may be shorter. A null string throws only
         /// once enumeration starts.
         /// </summary>
-        public static IEnumerable<string> SplitX(this string str, int chunkSize)
+        public static IEnumerable<string> SplitIntoChunks(this string str, int chunkSize)
         {
             for (int i = 0; i < str.Length; i += chunkSize)
                 yield return str.Substring(i, Math.Min(chunkSize, str.Length - i));
         }
-        internal static decimal NewResultSum(decimal resultSum, (string code, decimal level, decimal coefficient) taxData)
+        internal static decimal SumWithoutSurcharge(decimal resultSum, (string vatType, decimal taxRate, decimal surchargeTaxRate) taxData)
         {
-            // Removes the coefficient's share: sum 118, level 16, coefficient 2 gives 118 / 118 *
+            // Removes the surcharge's share: sum 118, tax rate 16, surcharge 2 gives 118 / 118 *
             // 116 = 116.00.
-            return Math.Round(resultSum / (100 + taxData.level + taxData.coefficient) * (100 + taxData.level), 2);
+            return Math.Round(resultSum / (100 + taxData.taxRate + taxData.surchargeTaxRate) * (100 + taxData.taxRate), 2);
         }
         
 
-        public static (string code, decimal level, decimal coefficient) GetVatDatum(this ITaxCategory taxCategory)
+        public static (string vatType, decimal taxRate, decimal surchargeTaxRate) GetVatDatum(this ITaxCategory taxCategory)
         {
-            decimal coefficient = 0;
-            decimal level = taxCategory.VatPercent;
-            string code = Properties.Settings.Default.DefaultVat;
+            decimal surchargeTaxRate = 0;
+            decimal taxRate = taxCategory.VatPercent;
+            string vatType = Properties.Settings.Default.DefaultVat;
 
-            Match m = Regex.Match(taxCategory.Name, _pattern, RegexOptions.Compiled);
-            if (m.Groups.Count <1)
+            Match match = Regex.Match(taxCategory.Name, _pattern, RegexOptions.Compiled);
+            if (match.Groups.Count <1)
             {
                  throw new Exception($"No matches to convert ");
             }
 
             // A non-matching name, such as the default category "B", keeps the configured default
-            // code, and the coefficient stays 0.
-            if (m.Success)
-                code = m.Groups[1].Value;
+            // VAT type, and the surcharge stays 0.
+            if (match.Success)
+                vatType = match.Groups[1].Value;
             // A decimal part may use either separator, so "2.5" and "2,5" both give 2.5.
-            if (decimal.TryParse(m.Groups[2].Value.Replace(',', '.'), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var coef))
+            if (decimal.TryParse(match.Groups[2].Value.Replace(',', '.'), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var surcharge))
             {
-                coefficient = coef;
+                surchargeTaxRate = surcharge;
             }
                  
            
 
-            // The level excludes the coefficient: VatPercent 18 and name "B+2" give ("B", 16, 2).
-            return (code, level - coefficient, coefficient);
+            // The tax rate excludes the surcharge: VatPercent 18 and name "B+2" give ("B", 16, 2).
+            return (vatType, taxRate - surchargeTaxRate, surchargeTaxRate);
         }
 
 

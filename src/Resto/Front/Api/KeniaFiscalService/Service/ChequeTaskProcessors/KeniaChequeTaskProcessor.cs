@@ -167,9 +167,9 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.ChequeTaskProcessors
             // Printed in dash-joined groups of four, e.g. "ABCDEFGHIJ" prints "ABCD-EFGH-IJ". A
             // null value prints an empty line.
             root.Add(new XElement("center", "Internal Data:", new XElement("np"),
-                string.Join("-", data?.IntrlData?.SplitX(4) ?? Array.Empty<string>())));
+                string.Join("-", data?.IntrlData?.SplitIntoChunks(4) ?? Array.Empty<string>())));
             root.Add(new XElement("center", "Receipt signature:", new XElement("np"),
-                string.Join("-", data?.RcptSign?.SplitX(4) ?? Array.Empty<string>())));
+                string.Join("-", data?.RcptSign?.SplitIntoChunks(4) ?? Array.Empty<string>())));
 
             // Customer lines print only when the value is non-empty.
             if (!string.IsNullOrEmpty(externalData?.CustomerName))

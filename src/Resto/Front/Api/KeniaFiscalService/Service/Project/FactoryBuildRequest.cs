@@ -176,15 +176,15 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.Project
                 }
 
                 var taxDatum = taxCategory.GetVatDatum();
-                _log.DebugInfo($"Tax: {taxDatum.Item1} / CommonTax: {taxDatum.Item2} / TouristTax: {taxDatum.Item3}");
+                _log.DebugInfo($"Tax: {taxDatum.vatType} / CommonTax: {taxDatum.taxRate} / TouristTax: {taxDatum.surchargeTaxRate}");
 
-                var itemSum = PluginHelpers.NewResultSum(item.Sum ?? 0, taxDatum);
+                var itemSum = PluginHelpers.SumWithoutSurcharge(item.Sum ?? 0, taxDatum);
                 // The net amount is the tax-inclusive sum divided by one plus the rate, rounded to
                 // cents. Example at 16%: 100.00 / 1.16 = 86.2069, which rounds to 86.21.
-                var itemSumNoTax = decimal.Round(itemSum / (1 + taxDatum.Item2 / 100), 2);
+                var itemSumNoTax = decimal.Round(itemSum / (1 + taxDatum.taxRate / 100), 2);
 
-                decimal itemPrice = PluginHelpers.NewResultSum(item.Price ?? 0, taxDatum);
-                decimal itemDiscount = PluginHelpers.NewResultSum(item.DiscountSum ?? 0, taxDatum);
+                decimal itemPrice = PluginHelpers.SumWithoutSurcharge(item.Price ?? 0, taxDatum);
+                decimal itemDiscount = PluginHelpers.SumWithoutSurcharge(item.DiscountSum ?? 0, taxDatum);
 
                 _log.DebugInfo($"{item.Name} sum: {item.Sum} / newSum: {itemSum}");
 
@@ -207,8 +207,8 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.Project
                     SplyAmt = itemSum,
                     DcRt = item.Discount ?? 0,
                     DcAmt = itemDiscount,
-                    TaxTyCd = taxDatum.Item1,
-                    TaxPercent = taxDatum.Item2,
+                    TaxTyCd = taxDatum.vatType,
+                    TaxPercent = taxDatum.taxRate,
                     TaxblAmt = taxRoundSum,
                     TaxAmt = taxAmount,
                     TotAmt = itemSum,
