@@ -49,12 +49,12 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.ChequeTaskProcessors
             var retVal = new BeforeDoChequeActionResult();
             try
             {
-                var orderType = _factoryBuildRequest.ResolvePaymentType(chequeTask);
-                _log.DebugInfo("paymentTypeCode is", orderType);
+                var paymentTypeCode = _factoryBuildRequest.ResolvePaymentType(chequeTask);
+                _log.DebugInfo("paymentTypeCode is", paymentTypeCode);
                 var externalData =
                     _factoryBuildRequest.GetExternalData(chequeTask.OrderId);
                 _log.DebugInfo("externalData is", externalData);
-                var request = _factoryBuildRequest.BuildRequest(chequeTask, orderType, externalData);
+                var request = _factoryBuildRequest.BuildRequest(chequeTask, paymentTypeCode, externalData);
                 var response = GetOrSendFiscalData(chequeTask, request, out var sent);
                 // The fiscal section is printed after the cheque body.
                 retVal.AfterCheque = new List<Document>(1)
@@ -103,26 +103,26 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.ChequeTaskProcessors
             _log.StartMethod();
             sent = false;
             // Refunds and cancellations are looked up in a separate store from sales.
-            var saleOrder = chequeTask.IsRefund || chequeTask.IsCancellation
+            var storedOrder = chequeTask.IsRefund || chequeTask.IsCancellation
                 ? _storage.GetRefundOrderById(chequeTask.OrderId)
                 : _storage.GetSaleOrderById(chequeTask.OrderId);
 
-            if (saleOrder?.Response != null && saleOrder != null)
+            if (storedOrder?.Response != null && storedOrder != null)
             {
                 // A null prepayment list maps to -1, so only a stored task with a non-null, empty
                 // list reuses the cached reply; all others are sent again.
-                if ((saleOrder?.ChequeTask?.PrepaymentIds?.Count ?? -1) == 0)
+                if ((storedOrder?.ChequeTask?.PrepaymentIds?.Count ?? -1) == 0)
                 {
                     _log.DebugWarn($"Order #{chequeTask.OrderNumber} was sent early. Just printing...");
                     _pluginContextWrapper.Operation.AddWarningMessage("Kenya Fiscal Service",
                         $"Order #{chequeTask.OrderNumber} was sent early. Just printing...");
                     _log.FinishMethod("cached");
-                    return saleOrder.Response;
+                    return storedOrder.Response;
                 }
             }
             // A record is created only if none exists; an existing record is resent and
             // overwritten by the new reply.
-            if (saleOrder is null)
+            if (storedOrder is null)
             {
                _storage.CreateOrder(chequeTask);
             }

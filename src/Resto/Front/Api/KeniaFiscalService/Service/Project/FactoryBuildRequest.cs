@@ -169,8 +169,8 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.Project
                 var taxCategory = defaultTaxCategory;
                 // A product's own tax category overrides the default. Unknown products, or
                 // products without one, keep the default.
-                var productCategory = _pluginContextWrapper.Operation.TryGetProductById(item.ProductId);
-                if (productCategory?.TaxCategory is { } productTaxCategory)
+                var product = _pluginContextWrapper.Operation.TryGetProductById(item.ProductId);
+                if (product?.TaxCategory is { } productTaxCategory)
                 {
                     taxCategory = productTaxCategory;
                 }

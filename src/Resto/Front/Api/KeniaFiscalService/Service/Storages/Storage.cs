@@ -13,35 +13,35 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.Storages
     /// </summary>
     internal sealed class Storage : IStorage
     {
-        private KeniaPluginOrderContext sqliteContext;
+        private KeniaPluginOrderContext _orderContext;
 
         public Storage(KeniaPluginOrderContext orderContext)
         {
-            sqliteContext = orderContext;
+            _orderContext = orderContext;
         }
 
         public OrderContext GetSaleOrderById(Guid orderId)
         {
-            return sqliteContext.GetSaleOrderById(orderId);
+            return _orderContext.GetSaleOrderById(orderId);
         }
 
         public OrderContext GetRefundOrderById(Guid orderId)
         {
-            return sqliteContext.GetRefundOrderById(orderId);
+            return _orderContext.GetRefundOrderById(orderId);
         }
 
         public void CreateOrder(ChequeTask chequeTask)
         {
-            sqliteContext.CreateOrder(chequeTask);
+            _orderContext.CreateOrder(chequeTask);
         }
 
         public void UpdateOrderResponseData(ChequeTask chequeTask, TrnsSalesSaveWrResData response)
         {
-            sqliteContext.UpdateOrderResponseData(chequeTask, response);
+            _orderContext.UpdateOrderResponseData(chequeTask, response);
         }
         public void UpdateOrderDocumentData(ChequeTask chequeTask)
         {
-            sqliteContext.UpdateOrderDocumentData(chequeTask);
+            _orderContext.UpdateOrderDocumentData(chequeTask);
         }
     }
 }
