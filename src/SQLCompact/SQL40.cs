@@ -9,12 +9,12 @@ namespace SQLCompact
         {
             try
             {
-                string invariantname = "Microsoft SQL Server Compact Data Provider 4.0";
-                string originalinvariantname = "System.Data.SqlServerCe.3.5";
+                string providerName = "Microsoft SQL Server Compact Data Provider 4.0";
+                string invariantName = "System.Data.SqlServerCe.3.5";
                 string description = ".NET Framework Data Provider for Microsoft SQL Server Compact";
 
 
-                string assemblyqualifiedname
+                string typeName
                     = "System.Data.SqlServerCe.SqlCeProviderFactory, System.Data.SqlServerCe, Version=4.0.0.0" +
                     ", Culture=neutral, PublicKeyToken=89845dcd8080cc91";
 
@@ -28,15 +28,15 @@ namespace SQLCompact
                     ds != null && ds.Tables.Count > 0
                 )
                 {
-                    System.Data.DataTable dt = ds.Tables[0];
+                    System.Data.DataTable table = ds.Tables[0];
 
-                    foreach (System.Data.DataRow row in dt.Rows)
+                    foreach (System.Data.DataRow row in table.Rows)
                     {
                         // The 3.5 row goes first because InvariantName is unique; a duplicate
                         // raises ConstraintException, caught below.
-                        if (row["InvariantName"] as string == originalinvariantname)
+                        if (row["InvariantName"] as string == invariantName)
                         {
-                            dt.Rows.Remove(row);
+                            table.Rows.Remove(row);
                             // Enumeration stops because the row collection was just modified.
                             break;
                         }
@@ -44,7 +44,7 @@ namespace SQLCompact
 
                     // Column order is name, description, invariant name, type, so the 4.0 factory
                     // is registered under the 3.5 invariant name.
-                    dt.Rows.Add(invariantname, description, originalinvariantname, assemblyqualifiedname);
+                    table.Rows.Add(providerName, description, invariantName, typeName);
                 }
                 Resto.Front.Api.PluginContext.Log.Info(@"Microsoft SQL Server Compact Data Provider 4.0 connected");
             }
