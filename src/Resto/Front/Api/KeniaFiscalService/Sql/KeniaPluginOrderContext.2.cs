@@ -66,14 +66,14 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
         }
 
         /// <summary>
-        /// With a null Id the database sits in the storage root; otherwise it goes in a subfolder
-        /// named after the Id. Only the first call's connection string is used, because GetInstance
+        /// With a null id the database sits in the storage root; otherwise it goes in a subfolder
+        /// named after the id. Only the first call's connection string is used, because GetInstance
         /// keeps the first instance.
         /// </summary>
-        public static void CreateDB(Guid? Id, bool _debug, ref KeniaPluginOrderContext instance)
+        public static void CreateDB(Guid? id, bool debugMode, ref KeniaPluginOrderContext instance)
         {
-            debug = _debug;
-            string dDir = Id != null ? Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), string.Format("{0}", Id)) : PluginContext.Integration.GetDataStorageDirectoryPath();
+            debug = debugMode;
+            string dDir = id != null ? Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), string.Format("{0}", id)) : PluginContext.Integration.GetDataStorageDirectoryPath();
             if (!Directory.Exists(dDir))
                 Directory.CreateDirectory(dDir);
             string fname = Path.Combine(dDir, dbName);
@@ -166,7 +166,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
         {
         }
 
-        private object lockShiftControlDBContext = new object();
+        private object dbContextLock = new object();
 
         public Table<Orders> Orders
         {
@@ -300,7 +300,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
             T res;
             try
             {
-                lock (lockShiftControlDBContext)
+                lock (dbContextLock)
                 {
                     PluginHelpers.Debug(Log, "Sql." + caller + " :: started.", debug);
                     res = func.Invoke();

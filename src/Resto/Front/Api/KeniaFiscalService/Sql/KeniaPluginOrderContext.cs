@@ -18,7 +18,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
 {
   /// <summary>
   /// LINQ to SQL context over a SQL Server Compact file. Data methods act on the shared _instance
-  /// set up by CreateDB, and each runs under lockShiftControlDBContext.
+  /// set up by CreateDB, and each runs under dbContextLock.
   /// </summary>
   public class KeniaPluginOrderContext : DataContext
   {
@@ -40,15 +40,13 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
     /// </summary>
     private static bool DbSizeIsCritical(string fname)
     {
-        var e = false;
-        var s = 0L;
+        var fileSize = 0L;
         try
         {
-            s = new FileInfo(fname)?.Length ?? 0L;
+            fileSize = new FileInfo(fname).Length;
         }
         catch { }
-        if (s > maxSizeInBytes) { e = true; }
-        return e;
+        return fileSize > maxSizeInBytes;
     }
 
     /// <summary>
@@ -63,10 +61,10 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
     /// With an Id the database sits in a subfolder named by that Guid. Without one it sits directly
     /// in the data storage directory.
     /// </summary>
-    public static void CreateDB(Guid? Id, bool _debug, ref KeniaPluginOrderContext instance)
+    public static void CreateDB(Guid? id, bool debugMode, ref KeniaPluginOrderContext instance)
     {
-      debug = _debug;
-      var dbPath = Id == null ? PluginContext.Integration.GetDataStorageDirectoryPath() : Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), string.Format("{0}", Id));
+      debug = debugMode;
+      var dbPath = id == null ? PluginContext.Integration.GetDataStorageDirectoryPath() : Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), string.Format("{0}", id));
       if (!Directory.Exists(dbPath)){ Directory.CreateDirectory(dbPath); }
       var fname = Path.Combine(dbPath, dbName);
       
@@ -81,14 +79,14 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
               {
                   // The suffix is a timestamp to the second (yy.MM.dd.HH.mm.ss), so archives made
                   // in different seconds get different names.
-                  var arch_path = Path.Combine(dbPath, string.Format("{0}.{1:yy.MM.dd.HH.mm.ss}.zip", dbName, DateTime.Now));
-                  using (var archive = ZipFile.Open(arch_path, ZipArchiveMode.Create))                  {
+                  var archivePath = Path.Combine(dbPath, string.Format("{0}.{1:yy.MM.dd.HH.mm.ss}.zip", dbName, DateTime.Now));
+                  using (var archive = ZipFile.Open(archivePath, ZipArchiveMode.Create))                  {
                       archive.CreateEntryFromFile(fname, dbName);
                   }
                   // Delete runs only after the zip is disposed. If archiving throws, the original
                   // file stays in place.
                   File.Delete(fname);
-                  PluginContext.Log.Info("CreateDB :: old db has been archived to " + arch_path);
+                  PluginContext.Log.Info("CreateDB :: old db has been archived to " + archivePath);
                   PluginContext.Operations.AddNotificationMessage("DB backup completed .", "Kenya Fiscal Service", TimeSpan.FromSeconds(30));
               }
               catch(Exception e) { PluginContext.Log.Error("CreateDB :: Error on create archive.", e); }
@@ -98,9 +96,9 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
 
       PluginContext.Log.Info("CreateDB :: Database path : " + dbPath);
       // Max size 2048 MB, lock timeout 300000 ms (5 minutes), flush every 1 second.
-      var SSCE_Conn = "Persist Security Info = False; Data Source = \"" + fname + "\"; File Mode = 'Read Write'; Max Database Size = 2048; SSCE:Default Lock Timeout=300000; Flush interval = 1";
+      var connectionString = "Persist Security Info = False; Data Source = \"" + fname + "\"; File Mode = 'Read Write'; Max Database Size = 2048; SSCE:Default Lock Timeout=300000; Flush interval = 1";
       //Если нет базы, создадим
-      instance = GetInstance(SSCE_Conn);
+      instance = GetInstance(connectionString);
       try
       {
         // CreateDatabase builds the file and tables from the mapping attributes. Any failure is
@@ -130,7 +128,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
     #endregion
 
 
-    private object lockShiftControlDBContext = new object();
+    private object dbContextLock = new object();
     #region Parameters
     public KeniaPluginOrderContext(string connection)
       : base(connection, mappingSource)
@@ -251,7 +249,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
       T returnResult;
       try
       {
-        lock (lockShiftControlDBContext)
+        lock (dbContextLock)
         {
           PluginHelpers.Debug(Log, $"Sql.{method} :: started.", debug);
           returnResult = func.Invoke();
