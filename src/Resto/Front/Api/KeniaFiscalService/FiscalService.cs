@@ -63,7 +63,7 @@ namespace Resto.Front.Api.KeniaFiscalService
                     throw new PluginSettingsException(error);
                 }
 
-                PluginContext.Operations.AddNotificationMessage("Plugin Kenya Fiscal Service started successfully", "Kenya Fiscal Service", GlobalConst.TimeOutMessage);
+                PluginContext.Operations.AddNotificationMessage("Plugin Kenya Fiscal Service started successfully", GlobalConst.PluginName, GlobalConst.TimeOutMessage);
 
                 PluginLog.FinishMethod(PluginContext.Log, "Plugin Kenya Fiscal Service started successfully");
             }
@@ -71,19 +71,19 @@ namespace Resto.Front.Api.KeniaFiscalService
             {
                 // Every failure path shows the same message, logs and calls Shutdown rather than
                 // letting the constructor throw.
-                PluginContext.Operations.AddErrorMessage("Plugin Kenya Fiscal Service failed to start", "Kenya Fiscal Service", GlobalConst.TimeOutMessage);
+                PluginContext.Operations.AddErrorMessage("Plugin Kenya Fiscal Service failed to start", GlobalConst.PluginName, GlobalConst.TimeOutMessage);
                 PluginLog.DebugError(PluginContext.Log, ex);
                 PluginContext.Shutdown();
             }
             catch (PaymentSystemRegistrationException ex)
             {
-                PluginContext.Operations.AddErrorMessage("Plugin Kenya Fiscal Service failed to start", "Kenya Fiscal Service", GlobalConst.TimeOutMessage);
+                PluginContext.Operations.AddErrorMessage("Plugin Kenya Fiscal Service failed to start", GlobalConst.PluginName, GlobalConst.TimeOutMessage);
                 PluginLog.DebugError(PluginContext.Log, "Cheque task processor was not registered", ex);
                 PluginContext.Shutdown();
             }
             catch (Exception ex)
             {
-                PluginContext.Operations.AddErrorMessage("Plugin Kenya Fiscal Service failed to start", "Kenya Fiscal Service", GlobalConst.TimeOutMessage);
+                PluginContext.Operations.AddErrorMessage("Plugin Kenya Fiscal Service failed to start", GlobalConst.PluginName, GlobalConst.TimeOutMessage);
                 PluginLog.DebugError(PluginContext.Log, ex);
                 PluginContext.Shutdown();
             }

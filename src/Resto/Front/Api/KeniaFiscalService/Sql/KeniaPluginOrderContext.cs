@@ -30,8 +30,8 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
     /// <summary>
     /// Above this file length CreateDB archives the database and CheckDbSize warns.
     /// </summary>
-    private const long maxSizeInBytes = 104927600L; //100 Mb
-    private static readonly string dbName = "kenya_001.sdf";
+    private const long maxSizeInBytes = mBytes * 1024 * 1024 + mBytes * 100 * 7; //100 Mb
+    private static readonly string dbName = $"kenya_{GlobalConst.VersionDB}.sdf";
     private static MappingSource mappingSource = new AttributeMappingSource();
     
     private static bool debug;
@@ -54,7 +54,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
     /// </summary>
     public static void CheckDbSize(string fname)
     {
-        if (DbSizeIsCritical(fname)) { PluginContext.Operations.AddWarningMessage("The plugin database size exceeds the allowed size. To create an archive, you need to close the shifts on the FR, restart the front.", "Kenya Fiscal Service", TimeSpan.FromMinutes(3)); }
+        if (DbSizeIsCritical(fname)) { PluginContext.Operations.AddWarningMessage("The plugin database size exceeds the allowed size. To create an archive, you need to close the shifts on the FR, restart the front.", GlobalConst.PluginName, TimeSpan.FromMinutes(3)); }
     }
 
     /// <summary>
@@ -87,11 +87,11 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
                   // file stays in place.
                   File.Delete(fname);
                   PluginContext.Log.Info("CreateDB :: old db has been archived to " + archivePath);
-                  PluginContext.Operations.AddNotificationMessage("DB backup completed .", "Kenya Fiscal Service", TimeSpan.FromSeconds(30));
+                  PluginContext.Operations.AddNotificationMessage("DB backup completed .", GlobalConst.PluginName, GlobalConst.TimeOutMessage);
               }
               catch(Exception e) { PluginContext.Log.Error("CreateDB :: Error on create archive.", e); }
           }
-          else{ PluginContext.Operations.AddWarningMessage("DB backup failed. Shift is open. Close all shifts and send all unsending data!", "Kenya Fiscal Service", TimeSpan.FromMinutes(3)); }
+          else{ PluginContext.Operations.AddWarningMessage("DB backup failed. Shift is open. Close all shifts and send all unsending data!", GlobalConst.PluginName, TimeSpan.FromMinutes(3)); }
       }
 
       PluginContext.Log.Info("CreateDB :: Database path : " + dbPath);
@@ -107,7 +107,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
         {
           _instance.CreateDatabase();
           _instance.SubmitChanges();
-          PluginContext.Log.Info("Database " + dbName + " v.001 not found and created successful.");
+          PluginContext.Log.Info("Database " + dbName + " v." + GlobalConst.VersionDB + " not found and created successful.");
         }
         PluginContext.Log.Info("Database found. Connection successful.");
       }

@@ -114,7 +114,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.ChequeTaskProcessors
                 if ((storedOrder?.ChequeTask?.PrepaymentIds?.Count ?? -1) == 0)
                 {
                     _log.DebugWarn($"Order #{chequeTask.OrderNumber} was sent early. Just printing...");
-                    _pluginContextWrapper.Operation.AddWarningMessage("Kenya Fiscal Service",
+                    _pluginContextWrapper.Operation.AddWarningMessage(GlobalConst.PluginName,
                         $"Order #{chequeTask.OrderNumber} was sent early. Just printing...");
                     _log.FinishMethod("cached");
                     return storedOrder.Response;

@@ -81,7 +81,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.Project
             }
 
             os.AddOrderExternalData(
-                "KenyaFiscalServiceData",
+                GlobalConst.ExtOrdKey,
                 new ExternalDataItem(PluginHelpers.ToJson(externalData), true),
                 os.GetOrderById(order.Id),
                 os.GetDefaultCredentials());       
@@ -217,7 +217,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.Project
         {
             try
             {
-                var externalDataJson = order.TryGetOrderExternalDataByKey("KenyaFiscalServiceData");
+                var externalDataJson = order.TryGetOrderExternalDataByKey(GlobalConst.ExtOrdKey);
 
                 var externalData = externalDataJson == null
                     ? null
@@ -249,7 +249,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.Project
             // values.
             externalData.CustomerPin = string.Empty;
             externalData.CustomerName = string.Empty;
-            os.DeleteOrderExternalData("KenyaFiscalServiceData",
+            os.DeleteOrderExternalData(GlobalConst.ExtOrdKey,
                 os.GetOrderById(order.Id),
                 os.GetDefaultCredentials());
         }
