@@ -63,7 +63,7 @@ namespace Resto.Front.Api.KeniaFiscalService
 
         private async Task<string> Send<T>(T data, string url, HttpMethod httpMethod)
         {
-            _log.StartMethod($"Start data is", data);
+            _log.StartMethod("Start data is", data);
             _log.DebugInfo($"Api URL to send {url}, httpMethod is {httpMethod.Method}");
 
             try
@@ -82,7 +82,7 @@ namespace Resto.Front.Api.KeniaFiscalService
                 var response = await _httpClient.SendAsync(request);
                 // The body is returned for any HTTP status code.
                 var content = await response.Content.ReadAsStringAsync();
-                _log.FinishMethod($"responseContent", content);
+                _log.FinishMethod("responseContent", content);
                 return content;
             }
             catch (Exception exception)

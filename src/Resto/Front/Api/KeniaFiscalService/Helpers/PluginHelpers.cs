@@ -55,7 +55,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Helpers
             Match match = Regex.Match(taxCategory.Name, _pattern, RegexOptions.Compiled);
             if (match.Groups.Count <1)
             {
-                 throw new Exception($"No matches to convert ");
+                 throw new Exception("No matches to convert ");
             }
 
             // A non-matching name, such as the default category "B", keeps the configured default

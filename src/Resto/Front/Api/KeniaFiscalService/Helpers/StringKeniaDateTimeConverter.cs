@@ -50,7 +50,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Helpers
         public override void WriteJson(JsonWriter writer, DateTime? value, JsonSerializer serializer)
         {
             if (value != null)
-                writer.WriteValue(((DateTime?)value).Value.ToString(_outputFormat));
+                writer.WriteValue(value.Value.ToString(_outputFormat));
             else
                 writer.WriteNull();
         }

@@ -158,7 +158,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
     /// <summary>
     /// An order counts as unsent while its Response is null.
     /// </summary>
-    public List<Orders> GetAllUnsent() => ExecuteDatabaseOperation(() => _instance.Orders?.Where(x => x.Response == null)?.ToList()) ?? null;
+    public List<Orders> GetAllUnsent() => ExecuteDatabaseOperation(() => _instance.Orders?.Where(x => x.Response == null)?.ToList());
 
     public OrderContext GetSaleOrderById(Guid orderId)
     {
@@ -168,10 +168,10 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
         var order = _instance.Orders?.FirstOrDefault(x => x.OrderId == orderId && !x.IsCancelation && x.IsRefund == false);
         return order == null ? null : new OrderContext
         {
-          Id = order?.Id ?? 0,
-          ChequeTask = order?.ChequeTask == null ? null : order?.ChequeTask.FromJsonBinary<ChequeTask>(),
-          Response = order?.Response == null ? null : order?.Response.FromJsonBinary<TrnsSalesSaveWrResData>(),
-          Document = order?.Document == null ? null : order?.Document.FromJsonBinary<Document>()
+          Id = order.Id,
+          ChequeTask = order.ChequeTask.FromJsonBinary<ChequeTask>(),
+          Response = order.Response.FromJsonBinary<TrnsSalesSaveWrResData>(),
+          Document = order.Document.FromJsonBinary<Document>()
         };
       });
     }
@@ -184,10 +184,10 @@ namespace Resto.Front.Api.KeniaFiscalService.Sql
         var order = _instance.Orders?.FirstOrDefault(x => x.OrderId == orderId && (x.IsCancelation || x.IsRefund));
         return order == null ? null : new OrderContext
         {
-          Id = order?.Id ?? 0,
-          ChequeTask = order?.ChequeTask == null ? null : order?.ChequeTask.FromJsonBinary<ChequeTask>(),
-          Response = order?.Response == null ? null : order?.Response.FromJsonBinary<TrnsSalesSaveWrResData>(),
-          Document = order?.Document == null ? null : order?.Document.FromJsonBinary<Document>()
+          Id = order.Id,
+          ChequeTask = order.ChequeTask.FromJsonBinary<ChequeTask>(),
+          Response = order.Response.FromJsonBinary<TrnsSalesSaveWrResData>(),
+          Document = order.Document.FromJsonBinary<Document>()
         };
       });
     }

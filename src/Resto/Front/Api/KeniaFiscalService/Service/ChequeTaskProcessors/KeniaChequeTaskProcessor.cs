@@ -107,11 +107,11 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.ChequeTaskProcessors
                 ? _storage.GetRefundOrderById(chequeTask.OrderId)
                 : _storage.GetSaleOrderById(chequeTask.OrderId);
 
-            if (storedOrder?.Response != null && storedOrder != null)
+            if (storedOrder?.Response != null)
             {
                 // A null prepayment list maps to -1, so only a stored task with a non-null, empty
                 // list reuses the cached reply; all others are sent again.
-                if ((storedOrder?.ChequeTask?.PrepaymentIds?.Count ?? -1) == 0)
+                if ((storedOrder.ChequeTask?.PrepaymentIds?.Count ?? -1) == 0)
                 {
                     _log.DebugWarn($"Order #{chequeTask.OrderNumber} was sent early. Just printing...");
                     _pluginContextWrapper.Operation.AddWarningMessage(GlobalConst.PluginName,

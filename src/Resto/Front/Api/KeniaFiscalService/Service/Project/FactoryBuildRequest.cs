@@ -82,7 +82,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.Project
                 InvcNo = _billCounter.Counter,
                 OrgInvcNo = chequeTask.OrderNumber,
                 RcptTyCd = isVoid ? EnumRecieptCodeType.Refund : EnumRecieptCodeType.Sales,
-                RfdRsnCd = isVoid ? EnumCreditNoteReasonCode.Refund : (EnumCreditNoteReasonCode?)null,
+                RfdRsnCd = isVoid ? EnumCreditNoteReasonCode.Refund : null,
                 PmtTyCd = paymentTypeCode,
                 SalesSttsCd = EnumInvoiceStatusCode.Approved,
                 CfmDt = chequeTask.OperationTime,
