@@ -26,7 +26,7 @@ namespace Resto.Front.Api.KeniaFiscalService
         internal static readonly SynchronizationContext _mainSynchronizationContext = new SynchronizationContext();
 
         private readonly CompositeDisposable _subscriptions = new CompositeDisposable();
-        private readonly IValidator _validate;
+        private readonly IValidator _validator;
 
         /// <summary>
         /// Конструктор
@@ -52,11 +52,11 @@ namespace Resto.Front.Api.KeniaFiscalService
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 var container = new DIContainer(dbContext);
-                _validate = container.Services.GetRequiredService<IValidator>();
+                _validator = container.Services.GetRequiredService<IValidator>();
                 // Registered here so Dispose also releases the container and the services it owns.
                 _subscriptions.Add(container);
 
-                if (!_validate.IsValidConfig(out string error))
+                if (!_validator.IsValidConfig(out string error))
                 {
                     // Caught by the general handler below, which reports the failure and shuts the
                     // plugin down.

@@ -19,7 +19,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Extensions
         /// Shared by every entry. Reference loops are skipped so self-referencing graphs still log,
         /// output stays on one line, and enums are written by name.
         /// </summary>
-        private static readonly JsonSerializerSettings ForSending = new JsonSerializerSettings
+        private static readonly JsonSerializerSettings SerializerSettings = new JsonSerializerSettings
         {
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             Formatting = Formatting.None,
@@ -98,7 +98,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Extensions
             if (ignorePassword)
             {
                 // Every property whose name holds "password" is logged as "***".
-                var token = JToken.FromObject(data, JsonSerializer.Create(ForSending));
+                var token = JToken.FromObject(data, JsonSerializer.Create(SerializerSettings));
                 foreach (var property in (token as JContainer)?.Descendants().OfType<JProperty>()
                              .Where(x => x.Name.IndexOf("password", StringComparison.OrdinalIgnoreCase) >= 0).ToList() ?? new List<JProperty>())
                     property.Value = "***";
@@ -106,7 +106,7 @@ namespace Resto.Front.Api.KeniaFiscalService.Extensions
             }
 
             // The leading newline puts the JSON on its own line below the header.
-            return "\n" + JsonConvert.SerializeObject(data, ForSending);
+            return "\n" + JsonConvert.SerializeObject(data, SerializerSettings);
         }
 
         private static void LogMessage(string baseMessage, string content, Action<string> logMethod)

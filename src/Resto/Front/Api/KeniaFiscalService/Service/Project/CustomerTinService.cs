@@ -254,11 +254,11 @@ namespace Resto.Front.Api.KeniaFiscalService.Service.Project
                 os.GetDefaultCredentials());
         }
 
-        private static IEnumerable<char> InitAllowedPinPrefixes(ILog log, ISettingsService s)
+        private static IEnumerable<char> InitAllowedPinPrefixes(ILog log, ISettingsService settings)
         {
             // Every configured string is flattened into single characters, so {"A", "P"} and
             // {"AP"} both allow A and P.
-            var allowedPinPrefixes = string.Concat(s.AllowedPinPrefixes).ToCharArray();
+            var allowedPinPrefixes = string.Concat(settings.AllowedPinPrefixes).ToCharArray();
 
             log.FinishMethod("allowedPinPrefixes is", allowedPinPrefixes);
             return allowedPinPrefixes;
